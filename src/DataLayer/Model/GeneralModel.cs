@@ -1,0 +1,17 @@
+using System;
+
+namespace Core.Model
+{
+    [Serializable]
+    public class PageBar
+    {
+        #region Properties
+
+        public int PageSize { get; set; }
+        public int PageIndex { get; set; }
+        public int ItemsCount { get; set; }
+        public int SelectedIndex { get; set; }
+
+        #endregion
+    }
+}
