@@ -2,7 +2,6 @@ using Core.Helper;
 using Core.Repository;
 using Dapper;
 using System;
-using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.IO;
