@@ -109,6 +109,7 @@ namespace Core.Tests
             Assert.StartsWith("[Edit|formStatus=edit&id=3|", host.Get("formStatus=edit&id=3"));
             Assert.StartsWith("[New|formStatus=|", host.Get("formStatus="));
             Assert.StartsWith("[New||", host.Get(""));
+            Assert.StartsWith("[Edit|formStatus=edit|", host.Get("flag&formStatus=edit"));
         }
 
         [Fact]

@@ -20,8 +20,8 @@ namespace Core.Tests
 
     public class ItemRepository : GenericADORepository<Item>
     {
-        public ItemRepository()
-            : base(null, "Mono.Data.Sqlite")
+        public ItemRepository(string pConnectionString = null)
+            : base(pConnectionString, "Mono.Data.Sqlite")
         {
             Connection.Execute("CREATE TABLE IF NOT EXISTS Item (Id INTEGER PRIMARY KEY, Name TEXT, Price NUMERIC, Made DATETIME)");
         }
@@ -96,6 +96,12 @@ namespace Core.Tests
             {
                 repository.InsertData(new Item { Id = 1, Name = "O'Neil", Price = 12.5m, Made = new DateTime(2026, 12, 10, 8, 30, 0) });
                 repository.InsertData(new[] { new Item { Id = 2 }, new Item { Id = 3 } });
+                new SqlConnection("Server=db;User ID=sa;Password=secret").WriteSqlLog("SELECT 1");
+            }
+            File.Delete("other.db");
+            using (var repository = new ItemRepository("Data Source=other.db"))
+            {
+                repository.SelectData(new Item { Id = 1 });
             }
             var log = File.ReadAllText("sql.log");
             Assert.Contains("-- 連線字串：Data Source=core-tests.db", log);
@@ -103,8 +109,10 @@ namespace Core.Tests
                 + "DECLARE @Price AS MONEY;\r\nSET @Price = 12.5;\r\nDECLARE @Made AS NVARCHAR(1000);\r\nSET @Made = '2026/12/10 08:30:00.000';\r\n")
                 .Replace("\r\n", Environment.NewLine), log);
             Assert.Contains("SET @Id = 3;" + Environment.NewLine + "DECLARE @Name AS NVARCHAR(1000);" + Environment.NewLine + "SET @Name = NULL;", log);
+            Assert.Contains("-- 連線字串：server=db;user id=sa ", log);
+            Assert.Contains("-- 連線字串：Data Source=other.db ", log);
             Assert.Equal(3, log.Split(new[] { "INSERT INTO Item" }, StringSplitOptions.None).Length - 1);
-            Assert.Equal(3, log.Split(new[] { Environment.NewLine + "GO" + Environment.NewLine }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(5, log.Split(new[] { Environment.NewLine + "GO" + Environment.NewLine }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]
@@ -128,6 +136,7 @@ namespace Core.Tests
             Assert.Equal(new[] { "@Id", "@Name", "@Price", "@Made" }, command.Parameters.Cast<SqlParameter>().Select(item => item.ParameterName));
             Assert.Equal(5, command.Parameters["@Id"].Value);
             Assert.Equal(SqlMoney.Null, command.Parameters["@Price"].Value);
+            Assert.Equal(DBNull.Value, command.Parameters["@Made"].Value);
         }
     }
 }

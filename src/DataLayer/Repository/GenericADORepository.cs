@@ -45,7 +45,7 @@ namespace Core.Repository
         /// <param name="pProviderName">The invariant name of the provider factory to retrieve.</param>
         public GenericADORepository(string pConnectionString, string pProviderName)
         {
-            pConnectionString = ConfigExt.GetConnectionString("SqlDbConnStr");
+            pConnectionString = pConnectionString ?? ConfigExt.GetConnectionString("SqlDbConnStr");
 
             var myConnectionString = pConnectionString;
             var dbFactory = DbProviderFactories.GetFactory(pProviderName);

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.IO;
@@ -58,7 +59,10 @@ namespace Core.Helper
             var sb = new StringBuilder();
 
             sb.AppendLine(string.Format("-- 執行時間：{0} ", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff")));
-            sb.AppendLine(string.Format("-- 連線字串：{0} ", pConn.ConnectionString));
+            // 連線字串中的密碼不寫入 log
+            var connectionString = new DbConnectionStringBuilder { ConnectionString = pConn.ConnectionString };
+            var hasPassword = connectionString.Remove("Password") | connectionString.Remove("Pwd");
+            sb.AppendLine(string.Format("-- 連線字串：{0} ", hasPassword ? connectionString.ConnectionString : pConn.ConnectionString));
             sb.AppendLine();
 
             if (null != pDataModel)
@@ -207,7 +211,7 @@ namespace Core.Helper
                     }
                     else
                     {
-                        pCmd.Parameters.AddWithValue("@" + paraName, paraValue);
+                        pCmd.Parameters.AddWithValue("@" + paraName, (object)paraValue ?? DBNull.Value);
                     }
                 }
             }

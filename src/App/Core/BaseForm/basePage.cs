@@ -190,7 +190,7 @@ namespace Core.BaseForm
             Dictionary<string, string> queryString = new Dictionary<string, string>(queryStringList.Count);
             foreach (var key in queryStringList.AllKeys)
             {
-                queryString.Add(key, queryStringList.Get(key));
+                if (key != null) queryString.Add(key, queryStringList.Get(key));
             }
             this.QueryString = queryString;
 
