@@ -35,8 +35,6 @@ namespace Core.Helper
             }
             if (!string.IsNullOrEmpty(pFilePath))
             {
-                var sb = new StringBuilder();
-
                 var executeSql = string.Empty;
                 if (pDataModels is IEnumerable)
                 {
@@ -83,23 +81,23 @@ namespace Core.Helper
         /// <summary>
         /// 取得 SQL 或是 Store Procedure 使用到的參數宣告
         /// </summary>
-        /// <param name="xDataModel">傳遞的 Model 物件</param>
+        /// <param name="pDataModel">傳遞的 Model 物件</param>
         /// <returns></returns>
-        private static string GetSqlParasDeclare(dynamic xDataModel)
+        private static string GetSqlParasDeclare(dynamic pDataModel)
         {
             // 如果是 null 就丟例外
-            if (null == xDataModel)
+            if (null == pDataModel)
             {
-                throw new ArgumentNullException(nameof(xDataModel));
+                throw new ArgumentNullException(nameof(pDataModel));
             }
 
             var sb = new StringBuilder();
 
             // 依類型決定輸出參數內容
-            foreach (var prop in xDataModel.GetType().GetProperties())
+            foreach (var prop in pDataModel.GetType().GetProperties())
             {
                 var paraName = prop.Name;
-                var paraValue = prop.GetValue(xDataModel, null);
+                var paraValue = prop.GetValue(pDataModel, null);
 
                 var paraType = prop.PropertyType;
 
