@@ -47,10 +47,9 @@ namespace Core.Repository
         {
             pConnectionString = pConnectionString ?? ConfigExt.GetConnectionString("SqlDbConnStr");
 
-            var myConnectionString = pConnectionString;
             var dbFactory = DbProviderFactories.GetFactory(pProviderName);
             var dbConnection = dbFactory.CreateConnection();
-            dbConnection.ConnectionString = myConnectionString;
+            dbConnection.ConnectionString = pConnectionString;
             Connection = dbConnection;
         }
 
@@ -99,11 +98,11 @@ namespace Core.Repository
 
             #region 寫入 log 檔
 
-            SqlHelper.WriteSqlLog(Connection, strSQL, (dynamic)pParameters);
+            SqlHelper.WriteSqlLog(Connection, strSQL, pParameters);
 
             #endregion
 
-            IEnumerable<TEntity> result = SqlMapper.Query<TEntity>(Connection, strSQL, (dynamic)pParameters);
+            IEnumerable<TEntity> result = SqlMapper.Query<TEntity>(Connection, strSQL, pParameters);
             return result.AsQueryable();
         }
 
@@ -215,11 +214,11 @@ namespace Core.Repository
 
             #region 寫入 log 檔
 
-            SqlHelper.WriteSqlLog(Connection, strSQL, (dynamic)pParameters);
+            SqlHelper.WriteSqlLog(Connection, strSQL, pParameters);
 
             #endregion
 
-            int result = SqlMapper.Execute(Connection, strSQL, (dynamic)pParameters);
+            int result = SqlMapper.Execute(Connection, strSQL, pParameters);
             return result;
         }
 
@@ -286,11 +285,11 @@ namespace Core.Repository
 
             #region 寫入 log 檔
 
-            SqlHelper.WriteSqlLog(Connection, strSQL, (dynamic)pParameters);
+            SqlHelper.WriteSqlLog(Connection, strSQL, pParameters);
 
             #endregion
 
-            int result = SqlMapper.Execute(Connection, strSQL, (dynamic)pParameters);
+            int result = SqlMapper.Execute(Connection, strSQL, pParameters);
             return result;
         }
 
