@@ -196,8 +196,8 @@ namespace Core.BaseForm
 
             // 現在頁面的狀態
             string pageStatus = this.QueryString.GetValue("formStatus", true);
-            pageStatus = string.IsNullOrEmpty(pageStatus) ? PageFormStatus.New.ToString() : pageStatus as string;
-            this.FormStatus = ((string)pageStatus).GetEnum<PageFormStatus>(true);
+            pageStatus = string.IsNullOrEmpty(pageStatus) ? PageFormStatus.New.ToString() : pageStatus;
+            this.FormStatus = pageStatus.GetEnum<PageFormStatus>(true);
         }
 
         private void Page_Load(object sender, EventArgs e)
